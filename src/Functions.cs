@@ -176,7 +176,7 @@ namespace drariZa
                 string fileName = obj.familyName;
                 obj.Path = obj.Path.TrimEnd('/');
                 string url = @"http://" + libraryOrigin + $"{obj.Path}/{fileName}.rfa";
-                if (Downloader.FileExistonURL(url))
+                if (ExistURL(url))
                 {
                     DownloadAsyc downloader = new DownloadAsyc();
                     string location = Data.Path.TempFolder + "/" + fileName + ".rfa";
@@ -220,8 +220,8 @@ namespace drariZa
             try
             { 
                 tk.id = token.id;
-                tk.target = token.id;
-                tk.id = token.id;
+                tk.target = token.target;
+                tk.mode = token.mode;
                 dynamic items = token.BELVITECObjects;
 
                 foreach (dynamic item in items)
@@ -318,7 +318,7 @@ namespace drariZa
 
         public static void SaveProxySettings()
         {
-            Proxy settings = new Proxy();
+            Proxy settings = ProxySettings.Settings ?? new Proxy();
             System.Xml.Serialization.XmlSerializer serializer = new System.Xml.Serialization.XmlSerializer(typeof(Proxy));
             System.Threading.Mutex mutex = new System.Threading.Mutex(false, "CYRALIA-ReadWriteProxySettings");
             mutex.WaitOne();
@@ -402,7 +402,7 @@ namespace drariZa
                     this._completed = false;
                     bool flag = false;
                     Functions.SetProxy(ref webClient);
-                    if (Functions.Downloader.FileExistonURL(address))
+                    if (Functions.ExistURL(address))
                     {
                         try
                         {
@@ -491,7 +491,7 @@ namespace drariZa
             private string Address;
             private string Location;
 
-            private static System.Timers.Timer startDownload;
+            private System.Timers.Timer startDownload;
 
             public void DownloadAsync(string address, string location)
             {
