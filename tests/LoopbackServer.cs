@@ -9,13 +9,13 @@ using System.Threading.Tasks;
 namespace drariZa.Tests
 {
     // Serves Files by path on 127.0.0.1, GET and HEAD, 404 for a missing file, with the
-    // Library-Orgin header naming itself or LibraryOrigin. Requests keeps each request line,
+    // Library-Orgin header naming itself or LibraryOrigin. RequestLines gives each request line,
     // absolute URLs too, so the server can stand as a proxy.
     sealed class LoopbackServer : IDisposable
     {
         readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
         public readonly Dictionary<string, string> Files = new Dictionary<string, string>();
-        public readonly List<string> Requests = new List<string>();
+        readonly List<string> Requests = new List<string>();
 
         public LoopbackServer()
         {
