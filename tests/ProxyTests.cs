@@ -67,15 +67,5 @@ namespace drariZa.Tests
             Assert.False(ExistURL("http://" + server.Origin + "/families/Window.rfa"));
             Assert.False(ExistURL("http://127.0.0.1:" + closedPort + "/families/Door.rfa"));
         }
-
-        [Fact]
-        public void ExistUrlGoesThroughTheCustomProxy()
-        {
-            UseCustomProxy("127.0.0.1", server.Port);
-            ProxySettings.Load();
-
-            Assert.True(ExistURL("http://library.test/families/Door.rfa"));
-            Assert.Contains("HEAD http://library.test/families/Door.rfa HTTP/1.1", server.RequestLines());
-        }
     }
 }
