@@ -46,10 +46,11 @@ namespace drariZa
 
         protected override void Dispose(bool disposing)
         {
-            if (AccessibleName != null)
+            if (IsHandleCreated)
             {
                 ChangeClipboardChain(this.Handle, nextClipboardViewer);
             }
+            base.Dispose(disposing);
         }
         protected override void WndProc(ref Message m)
         {

@@ -59,18 +59,21 @@ namespace drariZa
                 {
                     List<string> removeItems = new List<string>();
                     
-                    foreach(string fileName in DownloadedFiles)
+                    lock (DownloadedFiles)
                     {
-                        if(System.IO.File.Exists(fileName))
+                        foreach(string fileName in DownloadedFiles)
                         {
-                            removeItems.Add(fileName);
+                            if(System.IO.File.Exists(fileName))
+                            {
+                                removeItems.Add(fileName);
+                            }
                         }
-                    }
 
-                    foreach(string removeItem in removeItems)
-                    {
-                        DownloadedFiles.Remove(removeItem);
-                    }                    
+                        foreach(string removeItem in removeItems)
+                        {
+                            DownloadedFiles.Remove(removeItem);
+                        }                    
+                    }
 
                     if(DownloadedFiles.Count == 0)
                     {
@@ -188,7 +191,7 @@ namespace drariZa
 
                     if(!System.IO.File.Exists(location))
                     {
-                        DownloadedFiles.Add(location);
+                        lock (DownloadedFiles) DownloadedFiles.Add(location);
                         downloader.DownloadAsync(url, location);
                     }
                     
@@ -322,11 +325,17 @@ namespace drariZa
             System.Xml.Serialization.XmlSerializer serializer = new System.Xml.Serialization.XmlSerializer(typeof(Proxy));
             System.Threading.Mutex mutex = new System.Threading.Mutex(false, "CYRALIA-ReadWriteProxySettings");
             mutex.WaitOne();
-            using (TextWriter writer = new StreamWriter(Data.Path.ProxyFile))
+            try
             {
-                serializer.Serialize(writer, settings);
+                using (TextWriter writer = new StreamWriter(Data.Path.ProxyFile))
+                {
+                    serializer.Serialize(writer, settings);
+                }
             }
-            mutex.ReleaseMutex();
+            finally
+            {
+                mutex.ReleaseMutex();
+            }
         }
 
         public static Proxy LoadProxySettings()
@@ -337,11 +346,17 @@ namespace drariZa
             {
                 System.Threading.Mutex mutex = new System.Threading.Mutex(false, "CYRALIA-ReadWriteProxySettings");
                 mutex.WaitOne();
-                mutex.ReleaseMutex();
-                using (StreamReader writer = new StreamReader(Data.Path.ProxyFile))
+                try
                 {
-                    System.Xml.Serialization.XmlSerializer deserializer = new System.Xml.Serialization.XmlSerializer(typeof(Proxy));
-                    returnList = (Proxy)deserializer.Deserialize(writer);
+                    using (StreamReader writer = new StreamReader(Data.Path.ProxyFile))
+                    {
+                        System.Xml.Serialization.XmlSerializer deserializer = new System.Xml.Serialization.XmlSerializer(typeof(Proxy));
+                        returnList = (Proxy)deserializer.Deserialize(writer);
+                    }
+                }
+                finally
+                {
+                    mutex.ReleaseMutex();
                 }
 
                 return returnList;
@@ -515,7 +530,7 @@ namespace drariZa
                     Downloader d = new Downloader();
                     Start = d.DownloadFile(Address, Location);
 
-                    while (!d.DownloadCompleted) System.Threading.Thread.Sleep(500);
+                    while (Start && !d.DownloadCompleted) System.Threading.Thread.Sleep(500);
 
                     if (System.IO.File.Exists(Location))
                     {
