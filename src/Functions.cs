@@ -467,12 +467,11 @@ namespace drariZa
             {
                 bool result = false;
 
-                string _URL = URL;
                 HttpWebResponse webResponse = null;
 
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
 
-                HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(_URL);
+                HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(URL);
 
                 httpWebRequest.Method = "HEAD";
 
@@ -621,12 +620,11 @@ namespace drariZa
         {
             bool result = false;
 
-            string _URL = URL;
             HttpWebResponse webResponse = null;
 
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
 
-            HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(_URL);
+            HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(URL);
 
             if (Functions.ProxySettings.Settings.proxyMode == Functions.ProxyMode.DefaultSystemProxy)
             {
