@@ -340,7 +340,7 @@ namespace drariZa
 
         public static Proxy LoadProxySettings()
         {
-            Proxy returnList = new Proxy();
+            Proxy settings = new Proxy();
 
             if (System.IO.File.Exists(Data.Path.ProxyFile))
             {
@@ -348,10 +348,10 @@ namespace drariZa
                 mutex.WaitOne();
                 try
                 {
-                    using (StreamReader writer = new StreamReader(Data.Path.ProxyFile))
+                    using (StreamReader reader = new StreamReader(Data.Path.ProxyFile))
                     {
                         System.Xml.Serialization.XmlSerializer deserializer = new System.Xml.Serialization.XmlSerializer(typeof(Proxy));
-                        returnList = (Proxy)deserializer.Deserialize(writer);
+                        settings = (Proxy)deserializer.Deserialize(reader);
                     }
                 }
                 finally
@@ -359,10 +359,10 @@ namespace drariZa
                     mutex.ReleaseMutex();
                 }
 
-                return returnList;
+                return settings;
             }
 
-            return returnList;
+            return settings;
         }
 
         public class ProxySettings
@@ -415,7 +415,7 @@ namespace drariZa
                     WebClient webClient = new WebClient();
                     Uri uri = new Uri(address);
                     this._completed = false;
-                    bool flag = false;
+                    bool started = false;
                     Functions.SetProxy(ref webClient);
                     if (Functions.ExistURL(address))
                     {
@@ -424,7 +424,7 @@ namespace drariZa
                             webClient.DownloadFileCompleted += new AsyncCompletedEventHandler(this.Completed);
                             webClient.DownloadProgressChanged += new DownloadProgressChangedEventHandler(this.DownloadProgress);
                             webClient.DownloadFileAsync(uri, location);
-                            flag = true;
+                            started = true;
                             Var.DownloadFinish = false;
                         }
                         catch (Exception)
@@ -432,7 +432,7 @@ namespace drariZa
                         }
                     }
 
-                    return flag;
+                    return started;
 
                 }
                 catch(Exception)
